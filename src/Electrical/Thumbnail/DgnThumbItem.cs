@@ -437,44 +437,7 @@ namespace Bentley.Electrical.Thumbnail
                             if (CellName != string.Empty)
                                 ECT.ECAD.API.DrawingTool.diagram.CellLibPreviewGet(m_srcfile, CellName, this.panel.Handle.ToInt32(), 0, 0, this.panel.Width, this.panel.Height, ref previewImagePath);
                             else
-                            {
-                                try
-                                {
-                                    DgnFileOwner file = DgnFile.Create(DgnDocument.CreateForLocalFile(m_srcfile), DgnFileOpenMode.ReadOnly);
-                                    StatusInt status;
-                                    file.DgnFile.LoadDgnFile(out status);
-                                    System.Windows.Media.ImageSource src = null;
-                                    byte[] thumbnail = file.DgnFile.Thumbnail;
-                                    if (thumbnail != null)
-                                    {
-                                        IntPtr pBIHdr = Marshal.AllocHGlobal(thumbnail.Length - 4);
-                                        Marshal.Copy(thumbnail, 4, pBIHdr, thumbnail.Length - 4);
-
-                                        src = CreateBitmapSourceFromHBitmap(pBIHdr, this.panel.Width, this.panel.Height);
-                                        if (src != null)
-                                        {
-                                            previewImagePath = String.Format("{0}{1}.bmp", System.IO.Path.GetTempPath(), "temp");
-
-                                            using (System.IO.FileStream stream =
-                                               new System.IO.FileStream(previewImagePath, System.IO.FileMode.Create))
-                                            {
-                                                BmpBitmapEncoder encoder = new BmpBitmapEncoder();
-                                                encoder.Frames.Add(BitmapFrame.Create((BitmapSource)src));
-                                                encoder.Save(stream);
-                                                stream.Close();
-                                            }
-                                        }
-                                        Marshal.FreeHGlobal(pBIHdr);
-                                        
-                                    }
-                                    file.Dispose();
-                                    
-                                }
-                                catch (FileFormatException)
-                                {
-                                }
-                                
-                            }
+                                previewImagePath = GetDgnThumbnailPath();
                         }
 
                         if (previewImagePath != null && previewImagePath.Length != 0)
@@ -583,6 +546,49 @@ namespace Bentley.Electrical.Thumbnail
             }
             return null;
         }
+        /// <summary>
+        /// writes the thumbnail of the .dgn source file to a temp bitmap and returns its path
+        /// </summary>
+        private string GetDgnThumbnailPath()
+        {
+            string previewImagePath = "";
+            try
+            {
+                DgnFileOwner file = DgnFile.Create(DgnDocument.CreateForLocalFile(m_srcfile), DgnFileOpenMode.ReadOnly);
+                StatusInt status;
+                file.DgnFile.LoadDgnFile(out status);
+                System.Windows.Media.ImageSource src = null;
+                byte[] thumbnail = file.DgnFile.Thumbnail;
+                if (thumbnail != null)
+                {
+                    IntPtr pBIHdr = Marshal.AllocHGlobal(thumbnail.Length - 4);
+                    Marshal.Copy(thumbnail, 4, pBIHdr, thumbnail.Length - 4);
+
+                    src = CreateBitmapSourceFromHBitmap(pBIHdr, this.panel.Width, this.panel.Height);
+                    if (src != null)
+                    {
+                        previewImagePath = String.Format("{0}{1}.bmp", System.IO.Path.GetTempPath(), "temp");
+
+                        using (System.IO.FileStream stream =
+                           new System.IO.FileStream(previewImagePath, System.IO.FileMode.Create))
+                        {
+                            BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                            encoder.Frames.Add(BitmapFrame.Create((BitmapSource)src));
+                            encoder.Save(stream);
+                            stream.Close();
+                        }
+                    }
+                    Marshal.FreeHGlobal(pBIHdr);
+                    
+                }
+                file.Dispose();
+                
+            }
+            catch (FileFormatException)
+            {
+            }
+            return previewImagePath;
+        }
         private void panel_Paint2(object sender, PaintEventArgs e)
         {
             if (m_srcfile != string.Empty && Root.App.CommandProcessor.CanPreView && Root.App.IsDrawingAvailable)
@@ -603,44 +609,7 @@ namespace Bentley.Electrical.Thumbnail
                             if (CellName != string.Empty)
                                 ECT.ECAD.API.DrawingTool.diagram.CellLibPreviewGet(m_srcfile, CellName, this.panel.Handle.ToInt32(), 0, 0, this.panel.Width, this.panel.Height, ref previewImagePath);
                             else
-                            {
-                                try
-                                {
-                                    DgnFileOwner file = DgnFile.Create(DgnDocument.CreateForLocalFile(m_srcfile), DgnFileOpenMode.ReadOnly);
-                                    StatusInt status;
-                                    file.DgnFile.LoadDgnFile(out status);
-                                    System.Windows.Media.ImageSource src = null;
-                                    byte[] thumbnail = file.DgnFile.Thumbnail;
-                                    if(thumbnail!=null)
-                                    {
-                                        IntPtr pBIHdr = Marshal.AllocHGlobal(thumbnail.Length - 4);
-                                        Marshal.Copy(thumbnail, 4, pBIHdr, thumbnail.Length - 4);
-
-                                        src = CreateBitmapSourceFromHBitmap(pBIHdr, this.panel.Width, this.panel.Height);
-                                        if(src!=null)
-                                        {
-                                            previewImagePath = String.Format("{0}{1}.bmp", System.IO.Path.GetTempPath(), "temp");
-
-                                            using (System.IO.FileStream stream =
-                                               new System.IO.FileStream(previewImagePath, System.IO.FileMode.Create))
-                                            {
-                                                BmpBitmapEncoder encoder = new BmpBitmapEncoder();
-                                                encoder.Frames.Add(BitmapFrame.Create((BitmapSource)src));
-                                                encoder.Save(stream);
-                                                stream.Close();
-                                            }
-                                        }
-                                        Marshal.FreeHGlobal(pBIHdr);
-                                        
-                                    }
-                                    file.Dispose();
-                                    
-                                }
-                                catch (FileFormatException)
-                                {
-                                }
-                                
-                            }
+                                previewImagePath = GetDgnThumbnailPath();
                         }
 
                         if (previewImagePath != null && previewImagePath.Length != 0)
