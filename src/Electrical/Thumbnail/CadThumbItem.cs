@@ -67,28 +67,37 @@ namespace Bentley.Electrical.Thumbnail
             this.panel.Height = m_previewHeight - 4;
         }
 
-        public CadThumbItem(string filepath):this()
+        public CadThumbItem(string filepath):this(filepath, true)
         {
            
         }
         public CadThumbItem(string filepath,string description)
-            : this()
+            : this(filepath, description, true)
         {
          
         }
          public CadThumbItem(string filepath, bool showTooltip)
              : this()
         {
-
+            m_srcfile = filepath;
+            m_toolTip.Active = showTooltip;
+            m_toolTip.SetToolTip(this.panel, filepath);
         }
          public CadThumbItem(string filepath, string description, bool showTooltip)
-             : this()
+             : this(filepath, showTooltip)
          {
-            
+            m_description = description;
+            m_toolTip.SetToolTip(this.panel, m_description);
          }
         public void SetDrawingFile()
         {
-           
+            if (Root.App.CommandProcessor.CanPreView)
+            {
+                if (!System.IO.File.Exists(m_srcfile))
+                    m_srcfile = string.Empty;
+                this.Invalidate();
+                this.panel.Invalidate();
+            }
         }
 
         protected void Zoom()
@@ -108,6 +117,7 @@ namespace Bentley.Electrical.Thumbnail
             this.panel.Name = "panel";
             this.panel.DoubleClick += new System.EventHandler(this.panel_DoubleClick);
             this.panel.MouseDown += new System.Windows.Forms.MouseEventHandler(this.panel_MouseDown);
+            this.panel.MouseMove += new System.Windows.Forms.MouseEventHandler(this.panel_MouseMove);
             // 
             // lblCaption
             // 
@@ -207,6 +217,7 @@ namespace Bentley.Electrical.Thumbnail
         {
             get { return this.mShowCaption; }
             set { 
+                mShowCaption = value;
             }
         }
        public int Index
@@ -297,6 +308,8 @@ namespace Bentley.Electrical.Thumbnail
 
         public new void Dispose()
         {
+            GC.SuppressFinalize(this);
+            this.Dispose(true);
         }
 
         #endregion
@@ -313,6 +326,7 @@ namespace Bentley.Electrical.Thumbnail
                 if (!m_Painted)
                 {
                     this.panel.Paint += new System.Windows.Forms.PaintEventHandler(this.panel_Paint);
+                    this.panel.Resize += new System.EventHandler(this.panel_Resize);
 
                     m_Painted = true;
                 }
@@ -390,7 +404,15 @@ namespace Bentley.Electrical.Thumbnail
             {
                 if (Root.App.CommandProcessor.CanPreView)
                 {
-                  
+                    string previewImagePath = "";
+                    ECT.ECAD.API.DrawingTool.diagram.CellLibPreviewGet(m_srcfile, m_block != null ? m_block : CellName, this.panel.Handle.ToInt32(), 0, 0, this.panel.Width, this.panel.Height, ref previewImagePath);
+                    if (previewImagePath != null && previewImagePath.Length != 0)
+                    {
+                        using (Image image = Image.FromFile(previewImagePath))
+                        {
+                            e.Graphics.DrawImage(image, (this.panel.Width - image.Width) / 2, (this.panel.Height - image.Height) / 2, image.Width, image.Height);
+                        }
+                    }
                 }
             }
             
