@@ -22,15 +22,10 @@ namespace ECT.ECAD.API
 	/// </summary>
 	public static class Root
 	{
-		private static readonly PromiseApplication m_app = new PromiseApplication();
-
 		/// <summary>
 		/// the running application
 		/// </summary>
-		public static PromiseApplication App
-		{
-			get { return m_app; }
-		}
+		public static PromiseApplication App { get; } = new PromiseApplication();
 	}
 
 	/// <summary>
@@ -38,17 +33,12 @@ namespace ECT.ECAD.API
 	/// </summary>
 	public class PromiseApplication
 	{
-		private readonly CommandProcessor m_commandProcessor = new CommandProcessor();
-
 		/// <summary>
 		/// whether a drawing can be shown at all
 		/// </summary>
-		public bool IsDrawingAvailable = true;
+		public bool IsDrawingAvailable { get; set; } = true;
 
-		public CommandProcessor CommandProcessor
-		{
-			get { return m_commandProcessor; }
-		}
+		public CommandProcessor CommandProcessor { get; } = new CommandProcessor();
 
 		public string DrawingFileExtension
 		{
@@ -64,7 +54,7 @@ namespace ECT.ECAD.API
 		/// <summary>
 		/// whether the host can render previews
 		/// </summary>
-		public bool CanPreView = true;
+		public bool CanPreView { get; set; } = true;
 	}
 
 	/// <summary>

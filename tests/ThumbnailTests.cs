@@ -264,7 +264,7 @@ namespace Bentley.Electrical.Thumbnail.Tests
 				Assert.DoesNotContain(first, view.Controls.Cast<Control>());
 
 				view.DisposeAll();
-				Assert.Equal(0, view.Items.Count);
+				Assert.Empty(view.Items);
 				Assert.True(second.IsDisposed);
 			}
 		}
