@@ -192,6 +192,8 @@ namespace Bentley.Electrical.Thumbnail
 			}
 
 			Items.Clear();
+			selItems = null;
+			lastSelected = null;
 
 			System.GC.Collect();
 		}
