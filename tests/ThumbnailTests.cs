@@ -197,7 +197,7 @@ namespace Bentley.Electrical.Thumbnail.Tests
 		}
 
 		[Fact]
-		public void Click_SelectsOneItemAndAClickOnTheEmptyAreaClears()
+		public void Click_SelectsOneItemAClickOnTheEmptyAreaClearsAndANewSourceStartsUnselected()
 		{
 			using (Form form = new Form())
 			{
@@ -214,6 +214,11 @@ namespace Bentley.Electrical.Thumbnail.Tests
 				Raise(view, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
 				Assert.Empty(view.SelectedItems);
 				Assert.Equal(3, changes);
+
+				Raise(Panel(view.Items[1]), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+				Assert.Single(view.SelectedItems);
+				view.SetDataSource(new[] { Red }, 0, true);
+				Assert.Empty(view.SelectedItems);
 			}
 		}
 
@@ -255,12 +260,14 @@ namespace Bentley.Electrical.Thumbnail.Tests
 				Assert.Equal(new Point(8 + 116, 4), second.Location);
 				Assert.Same(second, view.Items["PUMP.DGN"]);
 
-				view.Items.Insert(0, third);
-				Assert.Equal(1, view.Items.IndexOf(first));
-				Assert.Equal(new Point(8, 4), third.Location);
+				view.Items.Insert(1, third);
+				Assert.Equal(1, view.Items.IndexOf(third));
+				Assert.Equal(new[] { 0, 1, 2 }, view.Items.Cast<IThumbnailViewItem>().Select(i => i.Index));
+				Assert.Equal(new Point(8 + 116, 4), third.Location);
 
 				view.Items.Remove(first);
 				Assert.False(view.Items.Contains(first));
+				Assert.Equal(new[] { 0, 1 }, view.Items.Cast<IThumbnailViewItem>().Select(i => i.Index));
 				Assert.DoesNotContain(first, view.Controls.Cast<Control>());
 
 				view.DisposeAll();

@@ -37,6 +37,8 @@ namespace Bentley.Electrical.Thumbnail
 		public void Remove(IThumbnailViewItem value)
 		{
 			List.Remove(value);
+			for (int i = 0; i < Count; i++)
+				this[i].Index = i;
 			value.ThumbnailView = null;
 			owner.Controls.Remove(value.Control);
 		}
@@ -51,6 +53,8 @@ namespace Bentley.Electrical.Thumbnail
 		{
 			bool contained = Contains(value);
 			List.Insert(index, value);
+			for (int i = index; i < Count; i++)
+				this[i].Index = i;
 			value.ThumbnailView = owner;
 			if (!contained)
 			{
