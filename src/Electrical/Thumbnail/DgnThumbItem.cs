@@ -536,7 +536,19 @@ namespace Bentley.Electrical.Thumbnail
                     Bitmap bitmap = (Bitmap)_fromGDIplus.Invoke(null, new object[] { gdiBitmap });
                     if (bitmap != null)
                     {
-                         return Imaging.CreateBitmapSourceFromHBitmap(((Bitmap)FixedSize(bitmap, 160, 110)).GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                        using (bitmap)
+                        using (Bitmap fixedBitmap = (Bitmap)FixedSize(bitmap, 160, 110))
+                        {
+                            IntPtr hBitmap = fixedBitmap.GetHbitmap();
+                            try
+                            {
+                                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            }
+                            finally
+                            {
+                                DeleteObject(hBitmap);
+                            }
+                        }
                     }
                 }
             }
@@ -683,6 +695,8 @@ namespace Bentley.Electrical.Thumbnail
         }
         [DllImport("GdiPlus.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int GdipCreateBitmapFromGdiDib(IntPtr pBIH, IntPtr pPix, out IntPtr pBitmap);
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private void DgnThumbItem_SizeChanged(object sender, EventArgs e)
         {
