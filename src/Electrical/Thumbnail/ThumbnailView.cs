@@ -16,7 +16,7 @@ namespace Bentley.Electrical.Thumbnail
 		public event EventHandler SelectionChanged;
 
 		private Timer timer = null;
-		private Timer timer2 = null;
+		private Timer scrollTimer = null;
 
 		private bool m_sourceSet = false;
 		private bool m_firstPainted = false;
@@ -48,9 +48,9 @@ namespace Bentley.Electrical.Thumbnail
 			timer.Interval = 20;
 			timer.Tick += new EventHandler(timer_Tick);
 
-			timer2 = new Timer();
-			timer2.Interval = 400;
-			timer2.Tick += new EventHandler(timer2_Tick);
+			scrollTimer = new Timer();
+			scrollTimer.Interval = 400;
+			scrollTimer.Tick += new EventHandler(scrollTimer_Tick);
 
 		}
 
@@ -72,7 +72,7 @@ namespace Bentley.Electrical.Thumbnail
 					}
 					else
 					{
-						m_rowCapacity = (int)Math.Floor((double)(this.Width - gapHor + gapHor) / (double)(ThumbSize.Width + gapHor));
+						m_rowCapacity = (int)Math.Floor((double)this.Width / (ThumbSize.Width + gapHor));
 						AllocateAll();
 					}
 				}
@@ -142,10 +142,9 @@ namespace Bentley.Electrical.Thumbnail
 
 			DisposeAll();
 
-			IThumbnailViewItem item = null;
 			foreach (string p in srcs)
 			{
-				item = new DgnThumbItem(p);
+				IThumbnailViewItem item = new DgnThumbItem(p);
 				item.ShowCaption = true;
 
 				Items.Add(item);
@@ -170,9 +169,7 @@ namespace Bentley.Electrical.Thumbnail
 
 			for (int i = 0; i < srcs.Length; i++)
 			{
-				string p = srcs[i];
-				IThumbnailViewItem item = null;
-				item = new DgnThumbItem(p, descriptions[i]);
+				IThumbnailViewItem item = new DgnThumbItem(srcs[i], descriptions[i]);
 				item.ShowCaption = true;
 
 				Items.Add(item);
@@ -254,10 +251,10 @@ namespace Bentley.Electrical.Thumbnail
 		private void CalculateVisibleIndex()
 		{
 			Rectangle clip = new Rectangle(0, Math.Abs(this.AutoScrollPosition.Y), this.ClientRectangle.Width, this.ClientRectangle.Height);
-			int index = (int)Math.Floor((double)(clip.Top * 1 - marginVer) / (ThumbSize.Height + 20 + gapVer));
+			int index = (int)Math.Floor((double)(clip.Top - marginVer) / (ThumbSize.Height + 20 + gapVer));
 			m_visibleStartIndex = index * m_rowCapacity;
 
-			index = (int)Math.Ceiling((double)((clip.Top + clip.Height) * 1) / (ThumbSize.Height + 20));
+			index = (int)Math.Ceiling((double)(clip.Top + clip.Height) / (ThumbSize.Height + 20));
 			m_visibleEndIndex = index * m_rowCapacity - 1;
 			m_visibleEndIndex = Math.Min(m_visibleEndIndex, m_srcs.Length - 1);
 		}
@@ -279,11 +276,11 @@ namespace Bentley.Electrical.Thumbnail
 
 		private delegate void SetControlHandler(int index);
 
-		private void timer2_Tick(object sender, System.EventArgs e)
+		private void scrollTimer_Tick(object sender, System.EventArgs e)
 		{
-			if (timer2 == null)
+			if (scrollTimer == null)
 				return;
-			timer2.Stop();
+			scrollTimer.Stop();
 			CalculateVisibleIndex();
 			ForcePopulateVisibleArea();
 		}
@@ -352,10 +349,10 @@ namespace Bentley.Electrical.Thumbnail
 				timer.Stop();
 				timer.Dispose();
 			}
-			if (timer2 != null)
+			if (scrollTimer != null)
 			{
-				timer2.Stop();
-				timer2.Dispose();
+				scrollTimer.Stop();
+				scrollTimer.Dispose();
 			}
 			if (disposing)
 				DisposeAll();
@@ -370,9 +367,9 @@ namespace Bentley.Electrical.Thumbnail
 				m_rowCapacity = 1;
 				return;
 			}
-			m_rowCapacity = (int)Math.Floor((double)(this.Width - gapHor + gapHor) / (double)(ThumbSize.Width + gapHor));
+			m_rowCapacity = (int)Math.Floor((double)this.Width / (ThumbSize.Width + gapHor));
 			AllocateAll();
-			timer2.Stop();
+			scrollTimer.Stop();
 			CalculateVisibleIndex();
 			ForcePopulateVisibleArea();
 		}
@@ -420,8 +417,8 @@ namespace Bentley.Electrical.Thumbnail
 						}
 						break;
 					case 0x115://vertical scroll
-						timer2.Stop();
-						timer2.Start();
+						scrollTimer.Stop();
+						scrollTimer.Start();
 						break;
 				}
 			}
@@ -436,10 +433,10 @@ namespace Bentley.Electrical.Thumbnail
 				timer.Stop();
 				timer.Dispose();
 			}
-			if (timer2 != null)
+			if (scrollTimer != null)
 			{
-				timer2.Stop();
-				timer2.Dispose();
+				scrollTimer.Stop();
+				scrollTimer.Dispose();
 			}
 		}
 
