@@ -351,7 +351,7 @@ namespace Bentley.Electrical.Thumbnail
                 {
                     if (m_PreViewType == E_PREVIEW_TYPE.DRAWTOFILE_PREVIEW)
                     {
-                        this.panel.Paint += new System.Windows.Forms.PaintEventHandler(this.panel_Paint2);
+                        this.panel.Paint += new System.Windows.Forms.PaintEventHandler(this.panel_DrawToFilePaint);
                     }
                     else
                     {
@@ -459,15 +459,13 @@ namespace Bentley.Electrical.Thumbnail
                         {
                             // Pointer given in destRect is the upper-left corner of the drawn image.
 
-                            int width = (this.panel.Width - mImage.Width) / 2;
-                            int w = mImage.Width;
-                            int height = (this.panel.Height - mImage.Height) / 2;
-                            int h = mImage.Height;
+                            int x = (this.panel.Width - mImage.Width) / 2;
+                            int y = (this.panel.Height - mImage.Height) / 2;
 
                             this.m_previewWidth = this.mImage.Width + 4;
                             this.m_previewHeight = this.mImage.Height + 4;
 
-                            e.Graphics.DrawImage(mImage, width, height, w, h);
+                            e.Graphics.DrawImage(mImage, x, y, mImage.Width, mImage.Height);
                         }
                        
                         Interlocked.Exchange(ref m_lock, 0);
@@ -492,11 +490,8 @@ namespace Bentley.Electrical.Thumbnail
 
         static Image FixedSize(Image imgPhoto, int fixedWidth, int fixedHeight)
         {
-            float nPercentW = 0;
-            float nPercentH = 0;
-
-            nPercentW = ((float)fixedWidth / (float)imgPhoto.Width);
-            nPercentH = ((float)fixedHeight / (float)imgPhoto.Height);
+            float nPercentW = (float)fixedWidth / imgPhoto.Width;
+            float nPercentH = (float)fixedHeight / imgPhoto.Height;
 
             float nPercent = System.Math.Max(nPercentH, nPercentW);
             int destWidth = (int)System.Math.Round(imgPhoto.Width * nPercent);
@@ -569,14 +564,13 @@ namespace Bentley.Electrical.Thumbnail
                 DgnFileOwner file = DgnFile.Create(DgnDocument.CreateForLocalFile(m_srcfile), DgnFileOpenMode.ReadOnly);
                 StatusInt status;
                 file.DgnFile.LoadDgnFile(out status);
-                System.Windows.Media.ImageSource src = null;
                 byte[] thumbnail = file.DgnFile.Thumbnail;
                 if (thumbnail != null)
                 {
                     IntPtr pBIHdr = Marshal.AllocHGlobal(thumbnail.Length - 4);
                     Marshal.Copy(thumbnail, 4, pBIHdr, thumbnail.Length - 4);
 
-                    src = CreateBitmapSourceFromHBitmap(pBIHdr, this.panel.Width, this.panel.Height);
+                    BitmapSource src = CreateBitmapSourceFromHBitmap(pBIHdr, this.panel.Width, this.panel.Height);
                     if (src != null)
                     {
                         previewImagePath = String.Format("{0}{1}.bmp", System.IO.Path.GetTempPath(), "temp");
@@ -585,7 +579,7 @@ namespace Bentley.Electrical.Thumbnail
                            new System.IO.FileStream(previewImagePath, System.IO.FileMode.Create))
                         {
                             BmpBitmapEncoder encoder = new BmpBitmapEncoder();
-                            encoder.Frames.Add(BitmapFrame.Create((BitmapSource)src));
+                            encoder.Frames.Add(BitmapFrame.Create(src));
                             encoder.Save(stream);
                             stream.Close();
                         }
@@ -601,7 +595,7 @@ namespace Bentley.Electrical.Thumbnail
             }
             return previewImagePath;
         }
-        private void panel_Paint2(object sender, PaintEventArgs e)
+        private void panel_DrawToFilePaint(object sender, PaintEventArgs e)
         {
             if (m_srcfile != string.Empty && Root.App.CommandProcessor.CanPreView && Root.App.IsDrawingAvailable)
             {
@@ -642,11 +636,9 @@ namespace Bentley.Electrical.Thumbnail
                         {
                             // Pointer given in destRect is the upper-left corner of the drawn image.
 
-                            int width = (this.panel.Width - mImage.Width) / 2;
-                            int w = mImage.Width;
-                            int height = (this.panel.Height - mImage.Height) / 2;
-                            int h = mImage.Height;
-                            e.Graphics.DrawImage(mImage, width, height, w, h);
+                            int x = (this.panel.Width - mImage.Width) / 2;
+                            int y = (this.panel.Height - mImage.Height) / 2;
+                            e.Graphics.DrawImage(mImage, x, y, mImage.Width, mImage.Height);
                         }
                        
                         Interlocked.Exchange(ref m_lock, 0);
